@@ -1,6 +1,4 @@
 using Plugin.DeviceInfo;
-using RenraLix.DataBase;
-using RenraLix.Models.Configuracion;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

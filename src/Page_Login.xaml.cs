@@ -1,7 +1,3 @@
-using RenraLix.Entities;
-using RenraLix.Proxys;
-using RenraLix.Utils;
-using Syncfusion.XForms.TextInputLayout;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -5,7 +5,6 @@ using System.Net.Http;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZXing;
-using ZXing.Mobile;
 using ZXing.Net.Mobile.Forms;
 using System.Collections.ObjectModel;
 using Plugin.DeviceInfo;

@@ -11,8 +11,6 @@ using Plugin.Media;
 using Plugin.Media.Abstractions;
 using Plugin.Connectivity;
 using Plugin.DeviceInfo;
-using Syncfusion.SfRichTextEditor.XForms;
-using Syncfusion.SfComboBox.XForms;
 using Plugin.Connectivity.Abstractions;
 
 namespace RenraLix

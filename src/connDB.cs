@@ -102,9 +102,9 @@ namespace RenraLix
         {
             connection.Insert(guia);
         }
-        public void UpdateGuia(Guia_Class guia)
+        public int UpdateGuia(Guia_Class guia)
         {
-            connection.Update(guia);
+            return connection.Update(guia);
         }
 
         public void DeleteGuia(Guia_Class guia)
@@ -130,9 +130,9 @@ namespace RenraLix
 
         #region Evidencia
 
-        public void InsertEvidencia(Evidencia_Class Evidencia)
+        public int InsertEvidencia(Evidencia_Class Evidencia)
         {
-            connection.Insert(Evidencia);
+            return connection.Insert(Evidencia);
         }
         public void UpdateEvidencia(Evidencia_Class Evidencia)
         {
