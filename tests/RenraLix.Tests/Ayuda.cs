@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using RenraLix.Consola;
+using Xunit;
+
+namespace RenraLix.Tests
+{
+    /// <summary>
+    /// The server stand-in in a process of its own, on a free port of 127.0.0.1, with its log.
+    /// </summary>
+    public sealed class Servidor : IDisposable
+    {
+        readonly Process _proceso;
+        readonly List<string> _log = new List<string>();
+
+        public Servidor()
+        {
+            var carpeta = AppContext.BaseDirectory.Replace(Path.Combine("tests", "RenraLix.Tests"), Path.Combine("stubs", "ServiceGeneral"));
+            _proceso = Process.Start(new ProcessStartInfo("dotnet", new[] { "ServiceGeneral.dll", "--urls", "http://127.0.0.1:0" }) { WorkingDirectory = carpeta, RedirectStandardOutput = true });
+            _proceso.OutputDataReceived += (s, e) => { lock (_log) _log.Add(e.Data); };
+            _proceso.BeginOutputReadLine();
+            var linea = Espera("Now listening on: ");
+            Url = linea.Substring(linea.IndexOf("http"));
+        }
+
+        public string Url { get; }
+
+        public string Espera(string texto)
+        {
+            for (int i = 0; i < 200; i++, Thread.Sleep(50))
+                lock (_log)
+                    if (_log.FirstOrDefault(l => l?.Contains(texto) == true) is string linea)
+                        return linea;
+            throw new Xunit.Sdk.XunitException("El servidor no escribió: " + texto);
+        }
+
+        public void Dispose() => _proceso.Kill();
+    }
+
+    static class Ayuda
+    {
+        public static string NuevaDb() => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db3");
+
+        public static Telefono Inicia(Servidor servidor, string db = null) =>
+            Telefono.Inicia(new[] { "--db", db ?? NuevaDb(), "--servidor", servidor.Url });
+
+        public static string Entra(this Telefono telefono, string usuario, string clave)
+        {
+            telefono.Ejecuta("1 " + usuario);
+            telefono.Ejecuta("2 " + clave);
+            return telefono.Ejecuta("4");
+        }
+    }
+}
