@@ -3,8 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using RenraLix.Consola;
+using SkiaSharp;
+using ZXing;
+using ZXing.Common;
 using Xunit;
 
 namespace RenraLix.Tests
@@ -53,6 +57,27 @@ namespace RenraLix.Tests
             telefono.Ejecuta("1 " + usuario);
             telefono.Ejecuta("2 " + clave);
             return telefono.Ejecuta("4");
+        }
+
+        public static void EsperaQue(Func<bool> condicion)
+        {
+            for (int i = 0; i < 200 && !condicion(); i++)
+                Thread.Sleep(50);
+            Assert.True(condicion());
+        }
+
+        // A picture of a Code 128 barcode, for the camera stand-in.
+        public static string Codigo(string texto)
+        {
+            var pixeles = new BarcodeWriterPixelData { Format = BarcodeFormat.CODE_128, Options = new EncodingOptions { Width = 400, Height = 120, Margin = 20 } }.Write(texto);
+            var ruta = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+            using (var imagen = new SKBitmap(new SKImageInfo(pixeles.Width, pixeles.Height, SKColorType.Bgra8888)))
+            using (var archivo = File.Create(ruta))
+            {
+                Marshal.Copy(pixeles.Pixels, 0, imagen.GetPixels(), pixeles.Pixels.Length);
+                imagen.Encode(archivo, SKEncodedImageFormat.Png, 100);
+            }
+            return ruta;
         }
     }
 }
