@@ -45,6 +45,21 @@ namespace RenraLix.Tests
         public void Dispose() => _proceso.Kill();
     }
 
+    /// <summary>
+    /// What the app prints on the console while it lives (alerts, the launcher).
+    /// </summary>
+    public sealed class Salida : IDisposable
+    {
+        readonly TextWriter _original = Console.Out;
+        readonly StringWriter _texto = new StringWriter();
+
+        public Salida() => Console.SetOut(TextWriter.Synchronized(_texto));
+
+        public override string ToString() { lock (Console.Out) return _texto.ToString(); }
+
+        public void Dispose() => Console.SetOut(_original);
+    }
+
     static class Ayuda
     {
         public static string NuevaDb() => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db3");
@@ -57,6 +72,21 @@ namespace RenraLix.Tests
             telefono.Ejecuta("1 " + usuario);
             telefono.Ejecuta("2 " + clave);
             return telefono.Ejecuta("4");
+        }
+
+        // Logged in, with two guías stored and Mis Guías showing them: row 6 is 100201 (latitude 0,
+        // the older FechaAlta), row 7 is 100200.
+        public static Telefono ConGuias(Servidor servidor)
+        {
+            var telefono = Inicia(servidor);
+            telefono.Entra("chofer1", "clave1");
+            using (var conn = new connDB())
+            {
+                conn.InsertGuia(new Guia_Class { IDRegistro = 5001, Guia = "100200", Nombre = "María Gómez", Domicilio = "Av. Reforma 222", FechaAlta = "2026-12-14", Status = "Asignada", Latitud = 19.4326f, Longitud = -99.1332f });
+                conn.InsertGuia(new Guia_Class { IDRegistro = 5002, Guia = "100201", Nombre = "Luis Torres", Domicilio = "5 de Mayo 10, Puebla", FechaAlta = "2026-12-13", Status = "Asignada" });
+            }
+            telefono.Ejecuta("2");
+            return telefono;
         }
 
         public static void EsperaQue(Func<bool> condicion)
