@@ -21,7 +21,7 @@ namespace Plugin.Media.Abstractions
     {
         readonly string _ruta;
         public MediaFile(string ruta) { _ruta = ruta; }
-        public Stream GetStream() => File.OpenRead(_ruta);
+        public Stream GetStream() => new MemoryStream(File.ReadAllBytes(_ruta));
     }
 
     public class Camara

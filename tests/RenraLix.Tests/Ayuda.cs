@@ -42,6 +42,13 @@ namespace RenraLix.Tests
             throw new Xunit.Sdk.XunitException("El servidor no escribió: " + texto);
         }
 
+        public int Cuenta(string texto)
+        {
+            Thread.Sleep(200);
+            lock (_log)
+                return _log.Count(l => l?.Contains(texto) == true);
+        }
+
         public void Dispose() => _proceso.Kill();
     }
 
