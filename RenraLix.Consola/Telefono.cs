@@ -83,8 +83,23 @@ namespace RenraLix.Consola
         /// </summary>
         public string Ejecuta(string linea) => Espera(() => Comando(linea.Trim()));
 
-        public T FindByName<T>(string nombre) where T : class =>
-            _visibles.Select(p => p.FindByName<T>(nombre)).FirstOrDefault(v => v != null);
+        /// <summary>
+        /// Finds a named view in the visible pages, looked up on the main thread.
+        /// </summary>
+        public T FindByName<T>(string nombre) where T : class
+        {
+            T vista = null;
+            using (var hecho = new ManualResetEventSlim())
+            {
+                Post(_ =>
+                {
+                    vista = _visibles.Select(p => p.FindByName<T>(nombre)).FirstOrDefault(v => v != null);
+                    hecho.Set();
+                }, null);
+                hecho.Wait(TimeSpan.FromSeconds(10));
+            }
+            return vista;
+        }
 
         public override void Post(SendOrPostCallback d, object state)
         {

@@ -124,10 +124,10 @@ namespace RenraLix
                 {
                     Application.Current.MainPage = new NavigationPage(new Page_Login());
                 }
-                else
+                else if (item.Title != "Salir")
                 {
-                    // Declining either confirmation falls through to here, which opens the login
-                    // page as the detail page.
+                    // Ordinary items open their page as the detail page; declining either "Salir"
+                    // confirmation leaves the driver where he is.
                     var page = (Page)Activator.CreateInstance(item.TargetType);
                     Detail = new NavigationPage(page);
                     IsPresented = false;

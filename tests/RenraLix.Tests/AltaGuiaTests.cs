@@ -35,21 +35,14 @@ namespace RenraLix.Tests
         [Fact]
         public void Alta_EscanearLlenaLaGuia()
         {
-            Environment.SetEnvironmentVariable("RENRALIX_CAMARA", Ayuda.Codigo("100201"));
-            try
+            using (new Entorno("RENRALIX_CAMARA", Ayuda.Codigo("100201")))
+            using (var servidor = new Servidor())
+            using (var telefono = Ayuda.Inicia(servidor))
             {
-                using (var servidor = new Servidor())
-                using (var telefono = Ayuda.Inicia(servidor))
-                {
-                    telefono.Entra("chofer1", "clave1");
-                    telefono.Ejecuta("1");
-                    Assert.Contains("== Escáner", telefono.Ejecuta("4"));
-                    Ayuda.EsperaQue(() => telefono.FindByName<Entry>("txtGuia")?.Text == "100201");
-                }
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("RENRALIX_CAMARA", null);
+                telefono.Entra("chofer1", "clave1");
+                telefono.Ejecuta("1");
+                Assert.Contains("== Escáner", telefono.Ejecuta("4"));
+                Ayuda.EsperaQue(() => telefono.FindByName<Entry>("txtGuia")?.Text == "100201");
             }
         }
 

@@ -67,6 +67,22 @@ namespace RenraLix.Tests
         public void Dispose() => Console.SetOut(_original);
     }
 
+    /// <summary>
+    /// A device setting (environment variable) for the length of a test.
+    /// </summary>
+    public sealed class Entorno : IDisposable
+    {
+        readonly string _nombre;
+
+        public Entorno(string nombre, string valor)
+        {
+            _nombre = nombre;
+            Environment.SetEnvironmentVariable(nombre, valor);
+        }
+
+        public void Dispose() => Environment.SetEnvironmentVariable(_nombre, null);
+    }
+
     static class Ayuda
     {
         public static string NuevaDb() => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db3");

@@ -31,22 +31,15 @@ namespace RenraLix.Tests
         public void Evidencia_GuardaCadaFoto()
         {
             var foto = Ayuda.Codigo("foto");
-            Environment.SetEnvironmentVariable("RENRALIX_CAMARA", foto);
-            try
+            using (new Entorno("RENRALIX_CAMARA", foto))
+            using (var servidor = new Servidor())
+            using (var telefono = Ayuda.ConGuias(servidor))
             {
-                using (var servidor = new Servidor())
-                using (var telefono = Ayuda.ConGuias(servidor))
-                {
-                    telefono.Ejecuta("7");
-                    Assert.Contains("1 Evidencias!", telefono.Ejecuta("7"));
-                    Assert.Contains("2 Evidencias!", telefono.Ejecuta("7"));
-                    using (var conn = new connDB())
-                        Assert.All(conn.GetEvidenciasByGuia("100200"), e => Assert.Equal(Convert.ToBase64String(File.ReadAllBytes(foto)), e.Evidencia));
-                }
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("RENRALIX_CAMARA", null);
+                telefono.Ejecuta("7");
+                Assert.Contains("1 Evidencias!", telefono.Ejecuta("7"));
+                Assert.Contains("2 Evidencias!", telefono.Ejecuta("7"));
+                using (var conn = new connDB())
+                    Assert.All(conn.GetEvidenciasByGuia("100200"), e => Assert.Equal(Convert.ToBase64String(File.ReadAllBytes(foto)), e.Evidencia));
             }
         }
 

@@ -23,19 +23,12 @@ namespace RenraLix.Tests
         [Fact]
         public void BuscaGuia_AbreLaGuiaEscaneada()
         {
-            Environment.SetEnvironmentVariable("RENRALIX_CAMARA", Ayuda.Codigo("100200"));
-            try
+            using (new Entorno("RENRALIX_CAMARA", Ayuda.Codigo("100200")))
+            using (var servidor = new Servidor())
+            using (var telefono = Ayuda.ConGuias(servidor))
             {
-                using (var servidor = new Servidor())
-                using (var telefono = Ayuda.ConGuias(servidor))
-                {
-                    telefono.Ejecuta("4");
-                    Ayuda.EsperaQue(() => telefono.FindByName<Label>("lblGuia")?.Text == "100200");
-                }
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("RENRALIX_CAMARA", null);
+                telefono.Ejecuta("4");
+                Ayuda.EsperaQue(() => telefono.FindByName<Label>("lblGuia")?.Text == "100200");
             }
         }
 
@@ -80,26 +73,19 @@ namespace RenraLix.Tests
         [Fact]
         public void Guia_Rechazos()
         {
-            Environment.SetEnvironmentVariable("RENRALIX_CAMARA", Ayuda.Codigo("999"));
-            try
+            using (new Entorno("RENRALIX_CAMARA", Ayuda.Codigo("999")))
+            using (var servidor = new Servidor())
+            using (var telefono = Ayuda.ConGuias(servidor))
+            using (var salida = new Salida())
             {
-                using (var servidor = new Servidor())
-                using (var telefono = Ayuda.ConGuias(servidor))
-                using (var salida = new Salida())
-                {
-                    telefono.Ejecuta("4");
-                    Ayuda.EsperaQue(() => salida.ToString().Contains("No existe!"));
-                    telefono.Ejecuta("6");
-                    telefono.Ejecuta("4 3");
-                    Assert.Contains("Debe indicar quién recibió la guía.", telefono.Ejecuta("2"));
-                    Assert.Equal("100201", telefono.FindByName<Label>("lblGuia").Text);
-                    using (var conn = new connDB())
-                        Assert.Equal("Asignada", conn.GetGuia("100201").Status);
-                }
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("RENRALIX_CAMARA", null);
+                telefono.Ejecuta("4");
+                Ayuda.EsperaQue(() => salida.ToString().Contains("No existe!"));
+                telefono.Ejecuta("6");
+                telefono.Ejecuta("4 3");
+                Assert.Contains("Debe indicar quién recibió la guía.", telefono.Ejecuta("2"));
+                Assert.Equal("100201", telefono.FindByName<Label>("lblGuia").Text);
+                using (var conn = new connDB())
+                    Assert.Equal("Asignada", conn.GetGuia("100201").Status);
             }
         }
     }
