@@ -43,15 +43,15 @@ namespace SignaturePad.Forms
             using (var pincel = new SKPaint { Color = ColorSkia(strokeColor), StrokeWidth = StrokeWidth, IsAntialias = true, Style = SKPaintStyle.Stroke, StrokeCap = SKStrokeCap.Round })
             {
                 superficie.Canvas.Clear(ColorSkia(fillColor));
+                superficie.Canvas.Translate((float)-izquierda, (float)-arriba);
                 foreach (var trazo in Strokes.Where(t => t.Count > 0))
                 {
                     using (var ruta = new SKPath())
                     {
-                        ruta.MoveTo((float)(trazo[0].X - izquierda), (float)(trazo[0].Y - arriba));
-                        foreach (var p in trazo.Skip(1))
-                            ruta.LineTo((float)(p.X - izquierda), (float)(p.Y - arriba));
-                        if (trazo.Count == 1)
-                            ruta.LineTo((float)(trazo[0].X - izquierda), (float)(trazo[0].Y - arriba));
+                        // A stroke of one point is drawn as a dot.
+                        ruta.MoveTo(PuntoSkia(trazo[0]));
+                        foreach (var p in trazo.Skip(1).DefaultIfEmpty(trazo[0]))
+                            ruta.LineTo(PuntoSkia(p));
                         superficie.Canvas.DrawPath(ruta, pincel);
                     }
                 }
@@ -60,6 +60,8 @@ namespace SignaturePad.Forms
                     return Task.FromResult<Stream>(new MemoryStream(datos.ToArray()));
             }
         }
+
+        static SKPoint PuntoSkia(Point p) => new SKPoint((float)p.X, (float)p.Y);
 
         static SKColor ColorSkia(Color c) => new SKColor((byte)(c.R * 255), (byte)(c.G * 255), (byte)(c.B * 255), (byte)(c.A * 255));
     }
