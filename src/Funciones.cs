@@ -173,9 +173,9 @@ namespace RenraLix
 
                                 _respuesta = await RestService.ReportaEvidencia(_peticion);
 
-                                // Any non-null response counts as accepted; a response with error
-                                // content still marks the evidence as sent.
-                                if (_respuesta != null)
+                                // Only a response with status 1 marks the evidence as sent; an
+                                // error response leaves it for the next call.
+                                if (_respuesta != null && _respuesta.status == 1)
                                 {
                                     // Opens a second connection while the outer one is still open;
                                     // both point at the same database file.

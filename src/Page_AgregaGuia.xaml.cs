@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -153,14 +154,15 @@ namespace RenraLix
 
                             datos.InsertGuia(guia);
 
-                            // txtIDRegistro is not cleared here, so it keeps the last saved ID
-                            // until another lookup overwrites it.
+                            // txtIDRegistro is read-only, so it is cleared here with the rest;
+                            // the next save needs its own lookup.
                             txtGuia.Text = "";
                             txtNombre.Text = "";
                             txtDireccion.Text = "";
                             txtPiezas.Text = "";
                             txtEDD.Text= "";
                             txtFechaRuta.Text = "";
+                            txtIDRegistro.Text = "";
                             _lat = 0;
                             _lng = 0;
                             try
@@ -175,10 +177,9 @@ namespace RenraLix
 
                                 if (_ubicacion != null)
                                 {
-                                    // Sent as "lat,lng" using the current culture's ToString.
-                                    // Under a culture with a decimal comma, 19.4 becomes "19,4",
-                                    // which adds extra commas to the string.
-                                    _request.Ubicacion = _ubicacion.latitude.ToString() + "," + _ubicacion.longitude.ToString();                        
+                                    // Sent as "lat,lng" in the invariant culture, so a decimal
+                                    // comma never adds extra commas to the string.
+                                    _request.Ubicacion = _ubicacion.latitude.ToString(CultureInfo.InvariantCulture) + "," + _ubicacion.longitude.ToString(CultureInfo.InvariantCulture);                        
                                 }
                                 // The response is ignored and any exception is swallowed, so the
                                 // success message shows even when the reservation failed.
@@ -205,7 +206,7 @@ namespace RenraLix
         }
 
         /// <summary>
-        /// Unlike scanning, this leaves txtFechaRuta and txtIDRegistro untouched.
+        /// Unlike scanning, this leaves txtFechaRuta untouched.
         /// </summary>
         private void BtnCancelar_Clicked(object sender, EventArgs e)
         {
@@ -214,6 +215,7 @@ namespace RenraLix
             txtDireccion.Text = "";
             txtPiezas.Text = "";
             txtEDD.Text = "";
+            txtIDRegistro.Text = "";
             _lat = 0;
             _lng = 0;
         }
@@ -221,6 +223,7 @@ namespace RenraLix
         private async void BtnEscanear_Clicked(object sender, EventArgs e)
         {
             ZXingScannerPage scan;
+            bool _leido = false;
             try
             {
                 txtGuia.Text = "";
@@ -229,6 +232,7 @@ namespace RenraLix
                 txtPiezas.Text = "";
                 txtEDD.Text = "";
                 txtFechaRuta.Text = "";
+                txtIDRegistro.Text = "";
                 _lat = 0;
                 _lng = 0;
                 scan = new ZXingScannerPage();
@@ -238,6 +242,11 @@ namespace RenraLix
                 scan.OnScanResult += (result) =>
                   Device.BeginInvokeOnMainThread(async () =>
                   {
+                      // The scanner reports the same code several times before it closes; only
+                      // the first report pops it.
+                      if (_leido)
+                          return;
+                      _leido = true;
                       // The scanner page is popped before the text is written, so focus moves to
                       // the pieces field on this page.
                       scan.AutoFocus();

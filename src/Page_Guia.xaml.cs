@@ -3,6 +3,7 @@ using Plugin.Media.Abstractions;
 using Syncfusion.XForms.ComboBox;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xamarin.Essentials;
@@ -45,9 +46,8 @@ namespace RenraLix
             try
             {
                 await CrossMedia.Current.Initialize();
-                // Gives up only when the device can neither take nor pick photos; only taking is
-                // used below.
-                if (!CrossMedia.Current.IsTakePhotoSupported && !CrossMedia.Current.IsPickPhotoSupported)
+                // Gives up when the device cannot take photos; only taking is used below.
+                if (!CrossMedia.Current.IsTakePhotoSupported)
                 {
                     await DisplayAlert("Error...", "No está habilitada la camara", "Ok");
                     return;
@@ -67,7 +67,11 @@ namespace RenraLix
                 if (_file == null)
                     return;
 
-                byte[] _byte = ConvierteImage(_file.GetStream());
+                byte[] _byte;
+                using (var _foto = _file.GetStream())
+                {
+                    _byte = ConvierteImage(_foto);
+                }
                 _imgBase64 = Convert.ToBase64String(_byte);
 
                 _evidencia.Guia = _guia.Guia;
@@ -241,8 +245,8 @@ namespace RenraLix
                         _request.IDUsuarioMobile = _usuario.IDUsuario;
                         if (_ubicacion != null)
                         {
-                            // Sent as "lat,lon" using the current culture's number format.
-                            _request.Ubicacion = _ubicacion.latitude.ToString() + "," + _ubicacion.longitude.ToString();
+                            // Sent as "lat,lon" in the invariant culture, whatever the device's.
+                            _request.Ubicacion = _ubicacion.latitude.ToString(CultureInfo.InvariantCulture) + "," + _ubicacion.longitude.ToString(CultureInfo.InvariantCulture);
                         }
                         _response = await RestService.ActualizaGuia(_request);
                     }
@@ -304,7 +308,7 @@ namespace RenraLix
                 if (_guia.Latitud != 0)
                 {
                     _ = string.Empty;
-                    await Launcher.OpenAsync("http://maps.google.com/?daddr=" + _guia.Latitud.ToString() + "," + _guia.Longitud.ToString());
+                    await Launcher.OpenAsync("http://maps.google.com/?daddr=" + _guia.Latitud.ToString(CultureInfo.InvariantCulture) + "," + _guia.Longitud.ToString(CultureInfo.InvariantCulture));
                 }
                 else
                 {

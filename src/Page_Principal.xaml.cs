@@ -203,6 +203,7 @@ namespace RenraLix
         private async void BtnBuscaGuia_Clicked(object sender, EventArgs e)
         {
             Guia_Class _guia = new Guia_Class();
+            bool _leido = false;
             try
             {
 
@@ -214,6 +215,11 @@ namespace RenraLix
                 // opens over this page rather than over the camera.
                 scan.OnScanResult += (result) => Device.BeginInvokeOnMainThread(async () =>
                 {
+                    // The scanner reports the same code several times before it closes; only the
+                    // first report pops it and opens the guía.
+                    if (_leido)
+                        return;
+                    _leido = true;
                     await Navigation.PopAsync();
                     // A null text means the scanner returned without readable data. A text with no
                     // matching local guía falls to the "No existe" branch.

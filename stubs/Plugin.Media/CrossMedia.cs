@@ -30,7 +30,6 @@ namespace Plugin.Media.Abstractions
 
         public Task<bool> Initialize() => Task.FromResult(true);
         public bool IsTakePhotoSupported => File.Exists(Imagen);
-        public bool IsPickPhotoSupported => File.Exists(Imagen);
 
         public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
         {

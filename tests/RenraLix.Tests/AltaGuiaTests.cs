@@ -9,6 +9,8 @@ namespace RenraLix.Tests
         [Fact]
         public void Alta_ConsultaGuardaYCancela()
         {
+            using (new Entorno("RENRALIX_UBICACION", "19.43,-99.13"))
+            using (new Cultura("es-ES"))
             using (var servidor = new Servidor())
             using (var telefono = Ayuda.Inicia(servidor))
             {
@@ -22,7 +24,7 @@ namespace RenraLix.Tests
                     var guia = conn.GetGuia("100200");
                     Assert.Equal(("Asignada", 5001, 2, "María Gómez"), (guia.Status, guia.IDRegistro, guia.Piezas, guia.Nombre));
                 }
-                Assert.Contains("IDUsuarioMobile=chofer1", servidor.Espera("ApartaGuia Guia=100200"));
+                Assert.Contains("Ubicacion=19.43,-99.13 IDUsuarioMobile=chofer1", servidor.Espera("ApartaGuia Guia=100200"));
 
                 telefono.Ejecuta("5 100201");
                 telefono.Ejecuta("6");
@@ -59,10 +61,18 @@ namespace RenraLix.Tests
                 telefono.Ejecuta("5 100202");
                 telefono.Ejecuta("6");
                 telefono.Ejecuta("14");
+                Assert.Equal("", telefono.FindByName<Editor>("txtIDRegistro").Text);
                 Assert.Contains("Indique la Guía.", telefono.Ejecuta("14"));
                 telefono.Ejecuta("5 100202");
                 telefono.Ejecuta("6");
                 Assert.Contains("Esta Guía ya existe, no se permite duplicar.", telefono.Ejecuta("14"));
+                // A guía saved without its own lookup must not take the cancelled lookup's IDRegistro.
+                telefono.Ejecuta("5 100203");
+                telefono.Ejecuta("6");
+                telefono.Ejecuta("13");
+                telefono.Ejecuta("5 100299");
+                telefono.Ejecuta("7 1");
+                telefono.Ejecuta("14");
                 using (var conn = new connDB())
                     Assert.Single(conn.GetGuias());
             }

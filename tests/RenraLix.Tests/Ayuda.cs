@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -81,6 +82,16 @@ namespace RenraLix.Tests
         }
 
         public void Dispose() => Environment.SetEnvironmentVariable(_nombre, null);
+    }
+
+    /// <summary>
+    /// The device's culture for the length of a test.
+    /// </summary>
+    public sealed class Cultura : IDisposable
+    {
+        public Cultura(string nombre) => CultureInfo.DefaultThreadCurrentCulture = new CultureInfo(nombre);
+
+        public void Dispose() => CultureInfo.DefaultThreadCurrentCulture = null;
     }
 
     static class Ayuda

@@ -53,16 +53,18 @@ namespace RenraLix.Tests
                 {
                     conn.InsertEvidencia(new Evidencia_Class { Guia = "100200", Evidencia = "AAAA" });
                     conn.InsertEvidencia(new Evidencia_Class { Guia = "100201", Evidencia = "BBBB" });
+                    conn.InsertEvidencia(new Evidencia_Class { Guia = "100299", Evidencia = "CCCC" });
                 }
                 telefono.Ejecuta("7");
                 telefono.Ejecuta("1");
                 servidor.Espera("EnviaEvidencias IDUsuario=chofer1 Guia=100201 Evidencia=BBBB -> 1");
+                servidor.Espera("Guia=100299 Evidencia=CCCC -> 0");
                 Assert.Equal(1, servidor.Cuenta("Guia=100200 Evidencia=AAAA"));
                 using (var conn = new connDB())
-                    Assert.Empty(conn.GetEvidenciasPorEnviar());
+                    Assert.Equal("100299", Assert.Single(conn.GetEvidenciasPorEnviar()).Guia);
                 telefono.Ejecuta("7");
                 telefono.Ejecuta("1");
-                Assert.Equal(2, servidor.Cuenta("EnviaEvidencias"));
+                Assert.Equal(4, servidor.Cuenta("EnviaEvidencias"));
             }
         }
 

@@ -1,4 +1,7 @@
 using System;
+using System.Reflection;
+using ZXing;
+using ZXing.Net.Mobile.Forms;
 using Xamarin.Forms;
 using Xunit;
 
@@ -33,8 +36,28 @@ namespace RenraLix.Tests
         }
 
         [Fact]
+        public void BuscaGuia_LecturasRepetidasAbrenUnaSolaGuia()
+        {
+            using (var servidor = new Servidor())
+            using (var telefono = Ayuda.ConGuias(servidor))
+            {
+                telefono.Ejecuta("4");
+                // A real scanner reports the code once per camera frame until it closes.
+                var scan = ((NavigationPage)((MasterDetailPage)((NavigationPage)Application.Current.MainPage).CurrentPage).Detail).CurrentPage;
+                var lectura = (Delegate)typeof(ZXingScannerPage).GetField("OnScanResult", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(scan);
+                lectura.DynamicInvoke(new Result("100200", null, null, BarcodeFormat.CODE_128));
+                lectura.DynamicInvoke(new Result("100200", null, null, BarcodeFormat.CODE_128));
+                Ayuda.EsperaQue(() => telefono.FindByName<Label>("lblGuia")?.Text == "100200");
+                telefono.Ejecuta("");
+                Assert.Contains("== Mis Guías", telefono.Ejecuta("1"));
+            }
+        }
+
+        [Fact]
         public void Actualizar_GuardaAvisaYCierra()
         {
+            using (new Entorno("RENRALIX_UBICACION", "19.43,-99.13"))
+            using (new Cultura("es-ES"))
             using (var servidor = new Servidor())
             using (var telefono = Ayuda.ConGuias(servidor))
             {
@@ -48,13 +71,14 @@ namespace RenraLix.Tests
                     Assert.Equal(("Ok", "Pedro Luis"), (guia.Status, guia.RecibidoPor));
                     Assert.StartsWith(DateTime.Today.ToString("yyyy-MM-dd"), guia.FechaEntregado);
                 }
-                Assert.Contains("Status=Ok Firma= RecibidoPor=Pedro Luis IDUsuarioMobile=chofer1", servidor.Espera("AcutalizaGuia Guia=100201"));
+                Assert.Contains("Status=Ok Firma= RecibidoPor=Pedro Luis IDUsuarioMobile=chofer1 Ubicacion=19.43,-99.13", servidor.Espera("AcutalizaGuia Guia=100201"));
             }
         }
 
         [Fact]
         public void Navegar_AvisaEnRutaYAbreElMapa()
         {
+            using (new Cultura("es-ES"))
             using (var servidor = new Servidor())
             using (var telefono = Ayuda.ConGuias(servidor))
             using (var salida = new Salida())
