@@ -43,7 +43,7 @@ namespace RenraLix.Tests
             {
                 telefono.Ejecuta("4");
                 // A real scanner reports the code once per camera frame until it closes.
-                var scan = ((NavigationPage)((MasterDetailPage)((NavigationPage)Application.Current.MainPage).CurrentPage).Detail).CurrentPage;
+                var scan = ((NavigationPage)((FlyoutPage)((NavigationPage)Application.Current.MainPage).CurrentPage).Detail).CurrentPage;
                 var lectura = (Delegate)typeof(ZXingScannerPage).GetField("OnScanResult", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(scan);
                 lectura.DynamicInvoke(new Result("100200", null, null, BarcodeFormat.CODE_128));
                 lectura.DynamicInvoke(new Result("100200", null, null, BarcodeFormat.CODE_128));
