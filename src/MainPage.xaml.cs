@@ -78,7 +78,7 @@ namespace RenraLix
                 MenuList.Add(page4);
 
                 navigationDrawerList.ItemsSource = MenuList;
-                Detail = new NavigationPage((Page)Activator.CreateInstance(typeof(Page_Principal)));
+                Detail = new NavigationPage(new Page_Principal());
             }
             catch (Exception ex)
             {

@@ -87,7 +87,7 @@ namespace RenraLix
             }
             catch (Exception ex)
             {
-                await DisplayAlert("Error...", ex.Message.ToString(), "Ok");
+                await DisplayAlert("Error...", ex.Message, "Ok");
                 return;
             }
         }
@@ -307,12 +307,10 @@ namespace RenraLix
                 // escaped address text; an empty address still opens the map.
                 if (_guia.Latitud != 0)
                 {
-                    _ = string.Empty;
                     await Launcher.OpenAsync("http://maps.google.com/?daddr=" + _guia.Latitud.ToString(CultureInfo.InvariantCulture) + "," + _guia.Longitud.ToString(CultureInfo.InvariantCulture));
                 }
                 else
                 {
-                    _ = string.Empty;
                     await Launcher.OpenAsync("http://maps.google.com/?daddr=" + Uri.EscapeDataString(_guia.Domicilio ?? ""));
                 }
             }
