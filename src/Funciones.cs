@@ -52,11 +52,11 @@ namespace RenraLix
             }
         }
 
-        //Obtiene litsdo de refacciones para una guia
-        public static List<Evidencia_Class> ObtieneRefacciones(string guia)
+        //Obtiene litsdo de evidencias para una guia
+        public static List<Evidencia_Class> ObtieneEvidencias(string guia)
         {
             List<Evidencia_Class> lstEvidencias = new List<Evidencia_Class>();
-            List<Evidencia_Class> lstRefacciones = new List<Evidencia_Class>();
+            List<Evidencia_Class> lstEvidenciasGuia = new List<Evidencia_Class>();
             try
             {
                 using (connDB datosE = new connDB())
@@ -66,13 +66,13 @@ namespace RenraLix
 
                 // An empty list is returned on a database error as well as when the waybill has no
                 // evidence.
-                lstRefacciones = lstEvidencias.Where(n => n.Guia == guia).ToList();
+                lstEvidenciasGuia = lstEvidencias.Where(n => n.Guia == guia).ToList();
             }
             catch (Exception)
             {
             }
 
-            return lstRefacciones;
+            return lstEvidenciasGuia;
         }
 
         //Obtiene ubicacion GPS

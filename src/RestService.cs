@@ -38,8 +38,8 @@ namespace RenraLix
                     client.BaseAddress = new Uri(_config.URLBase);
                     // The leading slash makes the path absolute, so any path segment in URLBase is
                     // replaced, not extended.
-                    string requestCompras = string.Format("/API/ServiceGeneral.svc/EnviaEvidencias");
-                    var response = await client.PostAsync(requestCompras, _stringContent);
+                    string requestMetodo = string.Format("/API/ServiceGeneral.svc/EnviaEvidencias");
+                    var response = await client.PostAsync(requestMetodo, _stringContent);
                     // The body is read whatever the HTTP status, so an error page with content
                     // reaches deserialization and either throws (giving null) or yields a partly
                     // filled object.
@@ -99,8 +99,8 @@ namespace RenraLix
                     client.BaseAddress = new Uri(_config.URLBase);
                     // Same request pattern as ReportaEvidencia, only the endpoint and response
                     // type differ.
-                    string requestCompras = string.Format("/API/ServiceGeneral.svc/RegistraUbicacion");
-                    var response = await client.PostAsync(requestCompras, _stringContent);
+                    string requestMetodo = string.Format("/API/ServiceGeneral.svc/RegistraUbicacion");
+                    var response = await client.PostAsync(requestMetodo, _stringContent);
                     result = response.Content.ReadAsStringAsync().Result;
                 }
                 catch (Exception ex)
@@ -151,8 +151,8 @@ namespace RenraLix
                     client.BaseAddress = new Uri(_config.URLBase);
                     // Login reads URLBase from the local configuration, so a configuration row
                     // must already exist before the first login.
-                    string requestCompras = string.Format("/API/ServiceGeneral.svc/Login");
-                    var response = await client.PostAsync(requestCompras, _stringContent);
+                    string requestMetodo = string.Format("/API/ServiceGeneral.svc/Login");
+                    var response = await client.PostAsync(requestMetodo, _stringContent);
                     result = response.Content.ReadAsStringAsync().Result;
                 }
                 catch (Exception ex)
@@ -203,8 +203,8 @@ namespace RenraLix
 
                     HttpClient client = new HttpClient();
                     client.BaseAddress = new Uri(_config.URLBase);
-                    string requestCompras = string.Format("/API/ServiceGeneral.svc/ObtieneGuia");
-                    var response = await client.PostAsync(requestCompras, _stringContent);
+                    string requestMetodo = string.Format("/API/ServiceGeneral.svc/ObtieneGuia");
+                    var response = await client.PostAsync(requestMetodo, _stringContent);
                     result = response.Content.ReadAsStringAsync().Result;
                 }
                 catch (Exception ex)
@@ -255,8 +255,8 @@ namespace RenraLix
                     client.BaseAddress = new Uri(_config.URLBase);
                     // The endpoint name is spelled AcutalizaStatus, and this string must match the
                     // server route exactly.
-                    string requestCompras = string.Format("/API/ServiceGeneral.svc/AcutalizaStatus");
-                    var response = await client.PostAsync(requestCompras, _stringContent);
+                    string requestMetodo = string.Format("/API/ServiceGeneral.svc/AcutalizaStatus");
+                    var response = await client.PostAsync(requestMetodo, _stringContent);
                     result = response.Content.ReadAsStringAsync().Result;
                 }
                 catch (Exception ex)
@@ -307,8 +307,8 @@ namespace RenraLix
                     client.BaseAddress = new Uri(_config.URLBase);
                     // The endpoint name is spelled AcutalizaGuia, and this string must match the
                     // server route exactly.
-                    string requestCompras = string.Format("/API/ServiceGeneral.svc/AcutalizaGuia");
-                    var response = await client.PostAsync(requestCompras, _stringContent);
+                    string requestMetodo = string.Format("/API/ServiceGeneral.svc/AcutalizaGuia");
+                    var response = await client.PostAsync(requestMetodo, _stringContent);
                     result = response.Content.ReadAsStringAsync().Result;
                 }
                 catch (Exception ex)
@@ -359,8 +359,8 @@ namespace RenraLix
                     client.BaseAddress = new Uri(_config.URLBase);
                     // Same request pattern as ReportaEvidencia; a null result gives no way to tell
                     // a network failure from a server rejection.
-                    string requestCompras = string.Format("/API/ServiceGeneral.svc/ApartaGuia");
-                    var response = await client.PostAsync(requestCompras, _stringContent);
+                    string requestMetodo = string.Format("/API/ServiceGeneral.svc/ApartaGuia");
+                    var response = await client.PostAsync(requestMetodo, _stringContent);
                     result = response.Content.ReadAsStringAsync().Result;
                 }
                 catch (Exception ex)
@@ -411,8 +411,8 @@ namespace RenraLix
                     client.BaseAddress = new Uri(_config.URLBase);
                     // Same request pattern as ReportaEvidencia; callers closing a route get null
                     // on any failure.
-                    string requestCompras = string.Format("/API/ServiceGeneral.svc/CierraRuta");
-                    var response = await client.PostAsync(requestCompras, _stringContent);
+                    string requestMetodo = string.Format("/API/ServiceGeneral.svc/CierraRuta");
+                    var response = await client.PostAsync(requestMetodo, _stringContent);
                     result = response.Content.ReadAsStringAsync().Result;
                 }
                 catch (Exception ex)
